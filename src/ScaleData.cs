@@ -11,7 +11,7 @@ namespace PelteRa
     /// Field order set by AddField defines column order in files and the index into values for the
     /// scale driver.
     /// </summary>
-    class ScaleData
+    public class ScaleData
     {
         public class LoadCsvException : Exception
         {
@@ -161,13 +161,12 @@ namespace PelteRa
                             // create row
                             Row row = new Row();
 
-                            // Only the delimiter of this pass is appended, but the split below
-                            // uses both ';' and '\t', so a value holding either character shifts
-                            // the count and fails the row.
+                            // Only the delimiter of this pass is appended and split on, so a
+                            // value may hold the other delimiter.
                             if (s[s.Length - 1] != symbolSplit[i]) s += symbolSplit[i];
 
                             // split string
-                            string[] strSplit = s.Split(symbolSplit);
+                            string[] strSplit = s.Split(new char[] { symbolSplit[i] });
 
                             // число полей в файле и шаблоне не совпадает
                             if (strSplit.Length != (fields.Count + 1))
