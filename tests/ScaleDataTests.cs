@@ -10,7 +10,7 @@ namespace PelteRa.Tests
     {
         static Encoding win1251 = Encoding.GetEncoding(1251);
 
-        static ScaleData Template()
+        internal static ScaleData Template()
         {
             ScaleData data = new ScaleData();
             data.AddField("Number", "Номер", "%i", typeof(int));
@@ -98,6 +98,57 @@ namespace PelteRa.Tests
 
             Assert.Single(rows);
             Assert.Equal(new[] { "5", "Масло_ 82%_сливочное", "120" }, rows[0].fieldValue);
+        }
+    }
+
+    public class SendTests
+    {
+        [Fact]
+        public void ByProperty_SetsPropertiesAndCallsMethod()
+        {
+            ScaleDriver driver = new ScaleDriver();
+
+            CsvTests.Template().SetPropertyAndInvokeMethod(driver, "AddGoods", new[] { "7", "Сыр", "3000000000" });
+
+            Assert.Single(driver.Goods);
+            Assert.Equal(7, driver.Goods[0].Number);
+            Assert.Equal("Сыр", driver.Goods[0].Name);
+            Assert.Equal(3000000000u, driver.Goods[0].Price);
+        }
+
+        [Fact]
+        public void ByProperty_FieldWithoutPropertyThrows()
+        {
+            ScaleData data = CsvTests.Template();
+            data.AddField("Weight", "Вес", "1");
+            Assert.ThrowsAny<Exception>(() => data.SetPropertyAndInvokeMethod(new ScaleDriver(), "AddGoods", new[] { "7", "Сыр", "150", "1" }));
+        }
+
+        [Fact]
+        public void AsArguments_ConvertsByTypeAndCallsMethod()
+        {
+            ScaleData data = CsvTests.Template();
+            data.AddField("ByWeight", "Весовой", "да", typeof(bool));
+            data.UseProperty = false;
+            ScaleDriver driver = new ScaleDriver();
+
+            data.SetPropertyAndInvokeMethod(driver, "LoadGoods", new[] { "7", "Сыр", "150", "да" });
+            data.SetPropertyAndInvokeMethod(driver, "LoadGoods", new[] { "8", "Хлеб", "40", "нет" });
+
+            Assert.Equal(2, driver.Goods.Count);
+            Assert.Equal(7, driver.Goods[0].Number);
+            Assert.Equal("Сыр", driver.Goods[0].Name);
+            Assert.Equal(150u, driver.Goods[0].Price);
+            Assert.True(driver.Goods[0].ByWeight);
+            Assert.False(driver.Goods[1].ByWeight);
+        }
+
+        [Fact]
+        public void AsArguments_NoSuchMethodThrows()
+        {
+            ScaleData data = CsvTests.Template();
+            data.UseProperty = false;
+            Assert.ThrowsAny<Exception>(() => data.SetPropertyAndInvokeMethod(new ScaleDriver(), "Print", new[] { "7", "Сыр", "150" }));
         }
     }
 }
