@@ -65,17 +65,19 @@ namespace PelteRa.Tests
             Assert.Equal(new[] { "2", "Хлеб", "40" }, rows[1].fieldValue);
         }
 
-        [Fact]
-        public void TabFile_ChecksAndLoadsWithSemicolonInValue()
+        [Theory]
+        [InlineData("Номер\tНаименование\tЦена_руб\n5\tМасло; 82%\t120\n", "Масло; 82%")]
+        [InlineData("Номер;Наименование;Цена_руб;\n5;Масло\t82%;120;\n", "Масло\t82%")]
+        public void ChecksAndLoadsWithOtherDelimiterInValue(string text, string name)
         {
-            string path = WriteFile("Номер\tНаименование\tЦена_руб\n5\tМасло; 82%\t120\n");
+            string path = WriteFile(text);
             ScaleData data = Template();
 
             data.CheckTemplateCSV(path);
             List<ScaleData.Row> rows = data.LoadCSV(path);
 
             Assert.Single(rows);
-            Assert.Equal(new[] { "5", "Масло; 82%", "120" }, rows[0].fieldValue);
+            Assert.Equal(new[] { "5", name, "120" }, rows[0].fieldValue);
         }
 
         [Fact]
