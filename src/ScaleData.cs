@@ -111,8 +111,6 @@ namespace PelteRa
                             // название поля не совпадает
                             if (fieldsInFile[f] != fields[f].desription)
                             {
-                                String s = fieldsInFile[f];
-                                String d = fields[f].desription;
                                 throw new LoadCsvException("Название полей в файле данных не совпадает с названием полей в шаблоне.");
                             }
                         }
