@@ -93,12 +93,12 @@ namespace PelteRa
                     using (StreamReader sr = new StreamReader(File.OpenRead(filename), Encoding.GetEncoding(1251)))
                     {
                         // прочитать имена полей в csv
-                        string Headter = sr.ReadLine();
+                        string header = sr.ReadLine();
                         // A header that already ends in the delimiter is left as is; otherwise one
                         // is appended, so a valid header always splits into fields.Count + 1
                         // parts, the last one empty.
-                        if (Headter[Headter.Length - 1] != symbolSplit[i]) Headter += symbolSplit[i];
-                        string[] fieldsInFile = Headter.Split(new char[] { symbolSplit[i] });
+                        if (header[header.Length - 1] != symbolSplit[i]) header += symbolSplit[i];
+                        string[] fieldsInFile = header.Split(new char[] { symbolSplit[i] });
                         // число полей в файле и шаблоне не совпадает
                         
                         if (fieldsInFile.Length != (fields.Count + 1))
@@ -343,12 +343,12 @@ namespace PelteRa
                     // bool
                     if (fields[i].type == typeof(bool))
                     {
-                        string value2 = values[i];
+                        string value = values[i];
                         // Only "ДА" in any case counts as true; any other text, including empty,
                         // becomes false.
-                        if (value2.ToUpper() == "ДА") value2 = "True";
-                        else value2 = "False";
-                        paramsMethod[i] = bool.Parse(value2);
+                        if (value.ToUpper() == "ДА") value = "True";
+                        else value = "False";
+                        paramsMethod[i] = bool.Parse(value);
                     }
 
                     // int
